@@ -195,13 +195,12 @@ public class LeftMenuPanel :BasePanel,IMenuBtnProxy
                 return;
             }
         }
-		// && binds tighter than ||, so AddPlayerInfo needs inAnimation but the other four guide
-		// types block the close whatever the animation state.
-		if (inAnimation && Singleton<GuideProxy>.instance.curType == GuideType.AddPlayerInfo
+		// These five guide types block the close only while the menu is animating, as above.
+		if (inAnimation && (Singleton<GuideProxy>.instance.curType == GuideType.AddPlayerInfo
 			|| Singleton<GuideProxy>.instance.curType == GuideType.GameGoGuide
 			|| Singleton<GuideProxy>.instance.curType == GuideType.GameSetGuide
 			|| Singleton<GuideProxy>.instance.curType == GuideType.InfoTabelGuide
-			|| Singleton<GuideProxy>.instance.curType == GuideType.GetLover)
+			|| Singleton<GuideProxy>.instance.curType == GuideType.GetLover))
 		{
 			return;
 		}

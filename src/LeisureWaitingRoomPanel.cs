@@ -155,7 +155,7 @@ public class LeisureWaitingRoomPanel : BaseDialogPanel,IRoom3DProxy,IWaitingRoom
 
     /// <summary>
     /// The bar fills over 60 seconds from StartTime; for example, 30 s gives 0.5. After a full
-    /// minute with no reward arriving, it holds at 0.7 until the next reward notice resets it.
+    /// minute with no reward arriving, it holds full until the next reward notice resets it.
     /// </summary>
     IEnumerator SetBufferProgressBarValue()
     {
@@ -171,7 +171,7 @@ public class LeisureWaitingRoomPanel : BaseDialogPanel,IRoom3DProxy,IWaitingRoom
             //一分钟满经验条
             if (progress >= 1)
             {
-                progress = 0.7f;
+                progress = 1;
             }
             buffProgressBar.value = progress;
         }

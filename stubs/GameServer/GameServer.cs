@@ -115,6 +115,18 @@ public class GameServer
                 }
                 rooms.Add(room);
             }
+            if (name == "PDBMailUpdateNoti")
+            {
+                foreach (Session s in sessions.Where(LoggedIn))
+                {
+                    foreach (JsonData mail in Each(data, "arrMailList"))
+                    {
+                        JsonData kept = JsonMapper.ToObject(mail.ToJson());
+                        kept["owner"] = s.roleID;
+                        Arr(world, "mails").Add(kept);
+                    }
+                }
+            }
             if (!sessions.Any(LoggedIn))
             {
                 Console.WriteLine(name + " not sent: nobody is logged in");
