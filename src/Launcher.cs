@@ -10,6 +10,8 @@ public class Launcher : MonoBehaviour
 {
     IEnumerator Start()
     {
+        // The room manager lives in the start scene, so a room notification finds it from the start.
+        gameObject.AddComponent<WaitingRoomManager>();
         GameManager.instance.state = GameState.Login;
         yield return StartCoroutine(NetManager.instance.Connect());
         var net = new WaitForResp<PDBRoleLoginReq, PDBRoleLoginResp>(new PDBRoleLoginReq { account = Const.Account }, true);
@@ -37,7 +39,6 @@ public class Launcher : MonoBehaviour
         TimeManager.instance.SetServerTime(resp.nServerTime);
         GuideProxy.instance.curType = resp.nGuideType;
         GuideProxy.instance.step = resp.nGuideStep;
-        WaitingRoomManager.instance.ToString();
         GameManager.instance.state = GameState.Lobby;
         RoleManager.instance.OnRoleLoginAction.Execute();
         yield return StartCoroutine(ChatManager.instance.LoadChat());

@@ -16,7 +16,7 @@ using UnityEngine;
 /// </summary>
 public static class TestGame
 {
-    static readonly string[] SceneRoots = { "Launcher", "NetManager", "UIManager", "ChatManager", "RoleManager", "WaitingRoomManager", "SDKManager", "CoroutineProvider", "TooltipsManager" };
+    static readonly string[] SceneRoots = { "Launcher", "NetManager", "UIManager", "ChatManager", "RoleManager", "SDKManager", "CoroutineProvider", "TooltipsManager" };
 
     public static GameServer Server { get; private set; }
 

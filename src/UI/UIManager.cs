@@ -58,7 +58,7 @@ public class UIManager : SingletonBehaviour<UIManager>
         if (panel == null)
         {
             GameObject prefab = Resources.Load<GameObject>(path);
-            GameObject go = prefab != null ? Instantiate(prefab, transform) : new GameObject(name);
+            GameObject go = prefab != null ? Instantiate(prefab) : new GameObject(name);
             go.transform.parent = transform;
             panel = go.transform;
             yield return null;

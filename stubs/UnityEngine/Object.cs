@@ -21,9 +21,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original, Transform parent = null) where T : Object
+        public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)(Object)JsonLayout.Instantiate((GameObject)(Object)original, parent);
+            return (T)(Object)JsonLayout.Instantiate((GameObject)(Object)original);
         }
 
         // As in Unity, a destroyed object compares equal to null.
@@ -205,11 +205,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return gameObject.GetComponentInChildren<T>();
         }
     }
 

@@ -52,11 +52,11 @@ namespace UnityEngine
             this.root = root;
         }
 
-        internal static GameObject Instantiate(GameObject prefab, Transform parent)
+        internal static GameObject Instantiate(GameObject prefab)
         {
             EngineLoop.DeferAwake();
             List<KeyValuePair<Component, JsonData>> fields = new List<KeyValuePair<Component, JsonData>>();
-            GameObject go = Build(prefab.layout.root, prefab.name, parent, fields);
+            GameObject go = Build(prefab.layout.root, prefab.name, null, fields);
             foreach (KeyValuePair<Component, JsonData> pair in fields)
             {
                 SetFields(pair.Key, pair.Value, go.transform);
