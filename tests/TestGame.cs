@@ -43,6 +43,7 @@ public static class TestGame
         int port = FreePort();
         int httpPort = FreePort();
         Server = new GameServer(port, httpPort, worldPath);
+        File.Delete(worldPath);
         Server.Start();
         Const.ServerPort = port;
         Const.ChatRecordUploadUrl = "http://127.0.0.1:" + httpPort + "/record/upload";
