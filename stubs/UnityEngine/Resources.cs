@@ -77,7 +77,7 @@ namespace UnityEngine
             {
                 foreach (string typeName in node["components"].Keys)
                 {
-                    Component component = typeName == "Transform" ? go.transform : go.AddComponent(FindType(typeName));
+                    Component component = go.AddComponent(FindType(typeName));
                     fields.Add(new KeyValuePair<Component, JsonData>(component, node["components"][typeName]));
                 }
             }
