@@ -49,7 +49,6 @@ public class ItemReader : Singleton<ItemReader>
 /// </summary>
 public class GoodsData
 {
-    public int Price;
 }
 
 public class GoodsReader : Singleton<GoodsReader>

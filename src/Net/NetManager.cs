@@ -21,11 +21,6 @@ public class NetManager : SingletonMonoBehaviour<NetManager>
     readonly Dictionary<int, Action<string, RespErrorType?>> waiting = new Dictionary<int, Action<string, RespErrorType?>>();
     readonly List<GameObject> receivers = new List<GameObject>();
 
-    public bool IsConnected
-    {
-        get { return socket != null; }
-    }
-
     public IEnumerator Connect()
     {
         TcpClient client = new TcpClient();

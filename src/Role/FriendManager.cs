@@ -4,7 +4,6 @@ public class SystemNPC
 {
     public enum NPCType { KIKI, SystemMessage }
 
-    public string Name;
     public string PhotoIcon;
 }
 

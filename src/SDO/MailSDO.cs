@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace SDO
 {
-    public enum MailType { GeneralSystem, Guild, Friend }
+    public enum MailType { GeneralSystem, Guild }
 
     public class ItemBase
     {

@@ -124,15 +124,13 @@ public class UIGrid : MonoBehaviour
 }
 
 /// <summary>
-/// Plays its target in (forward) or out; the stand-in shows or hides it at once.
+/// Plays its object in (forward) or out; the stand-in shows or hides it at once.
 /// </summary>
 public class UIPlayTween : MonoBehaviour
 {
-    public GameObject tweenTarget;
-
     public void Play(bool forward)
     {
-        (tweenTarget != null ? tweenTarget : gameObject).SetActive(forward);
+        gameObject.SetActive(forward);
     }
 }
 

@@ -11,18 +11,17 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// A TextAsset from Resources/path.json or .txt, a GameObject (a prefab to Instantiate) from a
+        /// A TextAsset from Resources/path.json, a GameObject (a prefab to Instantiate) from a
         /// layout Resources/path.json; null when there is no file.
         /// </summary>
         public static T Load<T>(string path) where T : Object
         {
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-            string found = File.Exists(file + ".json") ? file + ".json" : File.Exists(file + ".txt") ? file + ".txt" : null;
-            if (found == null)
+            if (!File.Exists(file + ".json"))
             {
                 return null;
             }
-            string text = File.ReadAllText(found);
+            string text = File.ReadAllText(file + ".json");
             if (typeof(T) == typeof(TextAsset))
             {
                 return (T)(Object)new TextAsset { name = Path.GetFileName(path), text = text };
@@ -40,7 +39,7 @@ namespace UnityEngine
 
     /// <summary>
     /// A layout node: {"name" (but the root's: the file's), "active", "components": {"TypeName": {field: value}}, "children": [...]}.
-    /// A field of an object type takes a path inside the layout ("" is the root); others are mapped by LitJson.
+    /// A field of an object type takes a path inside the layout; others are mapped by LitJson.
     /// </summary>
     internal class JsonLayout
     {
@@ -98,10 +97,9 @@ namespace UnityEngine
                 FieldInfo field = component.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 JsonData value = values[fieldName];
                 object fieldValue;
-                if (typeof(Object).IsAssignableFrom(field.FieldType) || field.FieldType.IsInterface)
+                if (typeof(Object).IsAssignableFrom(field.FieldType))
                 {
-                    string path = (string)value;
-                    GameObject target = path == string.Empty ? root.gameObject : root.Find(path).gameObject;
+                    GameObject target = root.Find((string)value).gameObject;
                     fieldValue = field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType);
                 }
                 else
