@@ -149,6 +149,23 @@ public class ChatTests
     }
 
     [Fact]
+    public void HornsUseUpTheBagsCardsThenTheNextOpensTheBuyPanel()
+    {
+        TestGame.Start();
+        ChatManager.instance.SaveHornSpeakerCardIdSkin(201, 0);
+        foreach (string news in new[] { "first horn", "second horn" })
+        {
+            Assert.True(ChatManager.instance.SendChatMessageToServer(news, SDO.ChatType.CenterBroadCast, SpeakerSourceType.Manual));
+            Assert.True(TestGame.Pump(() => Find(news) != null));
+        }
+
+        Assert.False(ChatManager.instance.SendChatMessageToServer("third horn", SDO.ChatType.CenterBroadCast, SpeakerSourceType.Manual));
+        TestGame.Wait(0.3f);
+        Assert.Equal("Big Speaker", TestGame.Label("BuyItemPanel/NameLabel"));
+        Assert.Null(Find("third horn"));
+    }
+
+    [Fact]
     public void PrivateChatsOpenListReadAndDelete()
     {
         TestGame.Start();

@@ -54,6 +54,7 @@ public class MailTests
         TestGame.Wait(0.2f);
 
         Assert.Equal("Gold Pack x2, Stamina Potion x1", TestGame.Label("RewardPanel/ItemsLabel"));
+        Assert.True(TestGame.Pump(() => ItemProxy.instance.GetItemCountByItemID(3001) == 2));
         Assert.Empty(Mail(101).mailDetail.arrItemBase);
         Assert.True(Mail(101).readed);
     }
@@ -83,6 +84,7 @@ public class MailTests
         TestGame.Server.Push("PDBDeleteMailNoti {\"nRoleID\":10002,\"nMailID\":103}");
         Assert.True(TestGame.Pump(() => Mail(101) == null));
         TestGame.Wait(0.2f);
+        Assert.Null(Mail(101));
         Assert.NotNull(Mail(103));
     }
 
@@ -104,6 +106,11 @@ public class MailTests
         Assert.True(TestGame.Pump(() => chat.ReceiveStaminaCount == 19));
         Assert.False(chat.CanReceiveStamina(10002));
         Assert.Equal(0, RedpointProxy.instance.points[RedpointType.Mail_Receive_Stamina]);
+
+        TestGame.Server.Push("RLSSendStaminaNoti {\"roleID\":10001,\"friendID\":10003,\"staminaCount\":8}");
+        Assert.True(TestGame.Pump(() => chat.CanReceiveStamina(10003)));
+        chat.ReceiveStamina(10003);
+        Assert.True(TestGame.Pump(() => chat.ReceiveStaminaCount == 18));
     }
 
     [Fact]

@@ -4,7 +4,7 @@ using SDO;
 using UnityEngine;
 
 /// <summary>
-/// The bag: item counts by item id, from the login reply.
+/// The bag: item counts by item id, from the login reply and the server's item updates.
 /// </summary>
 public class ItemProxy : Singleton<ItemProxy>
 {

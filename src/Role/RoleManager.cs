@@ -27,9 +27,9 @@ public class PlayerData
 }
 
 /// <summary>
-/// The logged-in role, filled from the login reply.
+/// The logged-in role, filled from the login reply; its bag follows the server's notifications.
 /// </summary>
-public class RoleManager : SingletonMonoBehaviour<RoleManager>
+public class RoleManager : NetSingletonMonoBehaviour<RoleManager>
 {
     public PlayerData myPlayerData = new PlayerData();
     public List<Action> OnRoleLoginAction = new List<Action>();
@@ -52,6 +52,14 @@ public class RoleManager : SingletonMonoBehaviour<RoleManager>
     public void ShowRoomSimplePlayerInfo(long roleId)
     {
         ShowSimplePlayerInfo(roleId, SourceChannel.Room);
+    }
+
+    void PDBUpdateItemNoti(PDBUpdateItemNoti noti)
+    {
+        foreach (ItemBase item in noti.arrItem)
+        {
+            ItemProxy.instance.bag[item.nItemID] = item.nCount;
+        }
     }
 
     IEnumerator ShowSimplePlayerInfoNet(long roleId)

@@ -4,7 +4,7 @@ namespace SDO
 {
     public enum PlayerActionDef { PAD_CHAT }
 
-    public enum SourceType { Leisure, Mail, Task }
+    public enum SourceType { Leisure, Mail }
 
     public enum AssetType { GCOIN, EXP }
 
@@ -70,6 +70,14 @@ namespace SDO
         public List<AssetType> arrAssetType = new List<AssetType>();
         public List<int> arrOldAsset = new List<int>();
         public List<int> arrNewAsset = new List<int>();
+    }
+
+    /// <summary>
+    /// The new counts of the items that changed in the role's bag; 0 means gone.
+    /// </summary>
+    public class PDBUpdateItemNoti
+    {
+        public List<ItemBase> arrItem = new List<ItemBase>();
     }
 
     public class RLSGetStaminaRecordReq

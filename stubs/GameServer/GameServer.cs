@@ -127,6 +127,14 @@ public class GameServer
                     }
                 }
             }
+            if (name == "PDBDeleteMailNoti")
+            {
+                DeleteMail(data);
+            }
+            if (name == "RLSSendStaminaNoti")
+            {
+                Arr(world, "gifts").Add(data);
+            }
             if (!sessions.Any(LoggedIn))
             {
                 Console.WriteLine(name + " not sent: nobody is logged in");
@@ -364,6 +372,7 @@ public class GameServer
             return Err(1);
         }
         AddItem(bag, card, -1);
+        NotifyBag(L(d, "roleID"), bag, new[] { card });
         Notify("CHSChatNoti", ChatNoti(d, I(d, "broadType"), null, Now(), card), LoggedIn);
         return Err(0);
     }
@@ -422,6 +431,8 @@ public class GameServer
         JsonData role = Role(L(d, "nRoleID"));
         JsonData bag = Arr(role, "bag");
         JsonData done = ToArr(new JsonData[0]);
+        List<int> changed = new List<int>();
+        int code = 0;
         if (mails.Count == 0 && L(d, "nMailID") != 0)
         {
             return Err(1);
@@ -431,17 +442,31 @@ public class GameServer
             IEnumerable<int> ids = Each(role, "bag").Concat(Each(mail, "arrItemBase")).Select(item => I(item, "nItemID"));
             if (ids.Distinct().Count() > I(role, "bagSize"))
             {
-                return Obj("nErrorCode", 1, "arrSuccMailID", done);
+                code = 1;
+                break;
             }
             foreach (JsonData item in Each(mail, "arrItemBase"))
             {
                 AddItem(bag, I(item, "nItemID"), I(item, "nCount"));
+                changed.Add(I(item, "nItemID"));
             }
             mail["arrItemBase"] = ToArr(new JsonData[0]);
             mail["bBeRead"] = true;
             done.Add(L(mail, "nMailID"));
         }
-        return Obj("nErrorCode", 0, "arrSuccMailID", done);
+        NotifyBag(L(d, "nRoleID"), bag, changed);
+        return Obj("nErrorCode", code, "arrSuccMailID", done);
+    }
+
+    // Tells the role's client the new counts of the items that changed in its bag (0: gone).
+    void NotifyBag(long roleID, JsonData bag, IEnumerable<int> itemIDs)
+    {
+        List<JsonData> items = itemIDs.Distinct().Select(id => Obj("nItemID", id,
+            "nCount", bag.Cast<JsonData>().Where(item => I(item, "nItemID") == id).Sum(item => I(item, "nCount")))).ToList();
+        if (items.Count > 0)
+        {
+            Notify("PDBUpdateItemNoti", Obj("arrItem", ToArr(items)), s => s.roleID == roleID);
+        }
     }
 
     static void AddItem(JsonData bag, int itemID, int count)
