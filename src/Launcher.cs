@@ -27,10 +27,7 @@ public class Launcher : MonoBehaviour
             yield break;
         }
         RoleManager.instance.myPlayerData.publicInfo = resp.stPublicInfo;
-        foreach (ItemBase item in resp.arrItem)
-        {
-            ItemProxy.instance.bag[item.nItemID] = item.nCount;
-        }
+        ItemProxy.instance.SetCounts(resp.arrItem);
         foreach (FriendInfo friend in resp.arrFriend)
         {
             FriendManager.instance.friendNickNames[friend.nRoleID] = friend.strNickName;

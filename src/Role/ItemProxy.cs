@@ -8,13 +8,24 @@ using UnityEngine;
 /// </summary>
 public class ItemProxy : Singleton<ItemProxy>
 {
-    public Dictionary<int, int> bag = new Dictionary<int, int>();
+    readonly Dictionary<int, int> bag = new Dictionary<int, int>();
 
     public int GetItemCountByItemID(int itemId)
     {
         int count;
         bag.TryGetValue(itemId, out count);
         return count;
+    }
+
+    /// <summary>
+    /// Sets the counts the server gives; 0 means gone.
+    /// </summary>
+    public void SetCounts(List<ItemBase> items)
+    {
+        foreach (ItemBase item in items)
+        {
+            bag[item.nItemID] = item.nCount;
+        }
     }
 }
 

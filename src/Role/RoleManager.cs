@@ -56,10 +56,7 @@ public class RoleManager : NetSingletonMonoBehaviour<RoleManager>
 
     void PDBUpdateItemNoti(PDBUpdateItemNoti noti)
     {
-        foreach (ItemBase item in noti.arrItem)
-        {
-            ItemProxy.instance.bag[item.nItemID] = item.nCount;
-        }
+        ItemProxy.instance.SetCounts(noti.arrItem);
     }
 
     IEnumerator ShowSimplePlayerInfoNet(long roleId)
