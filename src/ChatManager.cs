@@ -1094,7 +1094,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         }
         else
         {
-            string recordPath = Util.DataPath + "record/" + chatvo.guid;
+            string recordPath = Util.DataPath + "record/" + Path.GetFileName(chatvo.guid);
             if (File.Exists(recordPath))
             {
                 byte[] record = System.IO.File.ReadAllBytes(recordPath);
@@ -1243,7 +1243,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     /// <returns></returns>
     public IEnumerator LoadMailDetail(MailVO mailvo)
     {
-        if (!mailvo.mailDetail.bBeRead)
+        if (mailvo.mailDetail != null && !mailvo.mailDetail.bBeRead)
         {
             var net = new WaitForResp<PDBGetMailDetailReq, PDBGetMailDetailResp>(new PDBGetMailDetailReq()
             {
@@ -1449,7 +1449,14 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             }
             if (changed)
             {
-                CalculateRoleUnReadedCount(roleId);
+                if (roleId != 0)
+                {
+                    CalculateRoleUnReadedCount(roleId);
+                }
+                else
+                {
+                    CalculateRoleUnReadedCount();
+                }
                 CalculateUnReadChatCount();
             }
         }

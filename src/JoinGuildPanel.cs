@@ -160,9 +160,12 @@ public class JoinGuildPanel : BaseDialogPanel
             iPrevRealIndex = m_GuildItems[go].index;
         }
 
-        // An older index that pointed at this same object is not removed, so several indices can
-        // map to one row; the lookups in SetGuildItem still reach the object now showing the new
-        // index.
+        // The older index that pointed at this same object is removed, so late data for it is
+        // dropped instead of overwriting the row now showing the new index.
+        if (m_GuildItemIndexs.ContainsKey(iPrevRealIndex) && m_GuildItemIndexs[iPrevRealIndex] == go)
+        {
+            m_GuildItemIndexs.Remove(iPrevRealIndex);
+        }
         m_GuildItemIndexs[realIndex] = go;
         m_GuildItems[go].index = realIndex;
         Action_ShowGuildItem(realIndex, iPrevRealIndex);

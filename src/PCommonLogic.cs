@@ -69,7 +69,7 @@ public class PCommonLogic
     public static string GetIOS_PlatformName()
     {
         string platformName = string.Empty;
-        if (PlatformID == Platform_Type.None)
+        if (PlatformID == Platform_Type.None || PlatformID == Platform_Type.Internal)
         {
             platformName = "Internal";
         }

@@ -33,6 +33,9 @@ public class GuildTests
         UICamera.Notify(TestGame.Panel("JoinGuildPanel/List"), "OnDrag", new Vector2(0, 300));
         Assert.Equal("7", Row(3, "rank"));
         Assert.Equal("Red Comet", Row(3, "name"));
+
+        TestGame.Panel("JoinGuildPanel").GetComponent<JoinGuildPanel>().SetGuildItem(0, "0", "2001", "Late", "1", "1/1", "Nobody");
+        Assert.Equal("4", Row(0, "rank"));
     }
 
     [Fact]

@@ -28,6 +28,14 @@ public class VoiceTests
         Assert.Equal(1f, source.clip.length);
         Assert.True(File.Exists(Util.DataPath + "record/" + record.guid));
 
+        Const.ChatRecordDownloadUrl += "cache/";
+        TestGame.Server.Push("CHSChatNoti {\"chatType\":0,\"chatSytle\":65536,\"content\":\"../" + record.guid + "_1\",\"srcRoleInfo\":{\"roleID\":10002}}");
+        Assert.True(TestGame.Pump(() => FindRecord("1\"") != null));
+        File.Delete(Util.DataPath + "record/" + record.guid);
+        chat.PlayRecord(FindRecord("1\"").ChatId);
+        Assert.True(TestGame.Pump(() => File.Exists(Util.DataPath + "record/" + record.guid)));
+        Assert.False(File.Exists(Util.DataPath + record.guid));
+
         TestGame.Server.Stop();
         source.Stop();
         chat.PlayRecord(record.ChatId);
