@@ -105,8 +105,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                     int filterIndex = 0;
                     if (int.TryParse(filter, out filterIndex))
                     {
-                        ChatFilter fa = (ChatFilter)filterIndex;
-                        mFilters.Add(fa);
+                        mFilters.Add((ChatFilter)filterIndex);
                     }
                 }
             }
@@ -486,7 +485,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                     while (binaryReader.PeekChar() != -1)
                     {
                         string json = binaryReader.ReadString();
-                        JsonData jchat = (JsonData)JsonMapper.ToObject(json);
+                        JsonData jchat = JsonMapper.ToObject(json);
                         int skin = int.Parse(jchat["style"].ToString());
                         ChatOptDataType chatOptDataType;
                         int intDataType;
@@ -1584,8 +1583,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             foreach (var msg in msginf.chatMsgList)
             {
                 ChatVO chat;
-                ChatTimeStamp timestampKey;
-                timestampKey = new ChatTimeStamp();
+                ChatTimeStamp timestampKey = new ChatTimeStamp();
                 timestampKey.RoleId = msg.senderID;
                 timestampKey.DestRoleId = msg.recverID;
                 timestampKey.time = msg.msgID;
@@ -1603,8 +1601,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                     {
                         RecordChatVO recordChat = new RecordChatVO();
                         chat = recordChat;
-                        string content = msg.content;
-                        string[] contentList = content.Split('_');
+                        string[] contentList = msg.content.Split('_');
                         recordChat.guid = contentList[0];
 
                         if( Singleton<ModuleToggleReader>.instance.GetItem("GVoice")   && contentList.Length == 3 )
@@ -1644,7 +1641,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                     chat.RoleNameColor = RoleManager.instance.myPlayerData.publicInfo.RoleNameColor;
 
                     chat.DestRoleName = msginf.roleInfo.rolename;
-                    chat.DestVipLevel = (int)msginf.roleInfo.vipLevel;
+                    chat.DestVipLevel = msginf.roleInfo.vipLevel;
                     chat.destRoleNameColor = msginf.roleInfo.nameRGB;
                 }
                 else
@@ -1655,7 +1652,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
 
                     chat.RoleName = msginf.roleInfo.rolename;
                     chat.RoleNameColor = msginf.roleInfo.nameRGB;
-                    chat.VipLevel = (int)msginf.roleInfo.vipLevel;
+                    chat.VipLevel = msginf.roleInfo.vipLevel;
                 }
               
                 chat.timestamp = msg.msgID;
@@ -1758,7 +1755,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         if (chatvo.isPrivate)
         {
             AddPrivateChatVO(chatvo);
-        };
+        }
 
 		
         if (!string.IsNullOrEmpty(chatvo.message))
@@ -1774,8 +1771,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         
         chatList.Sort((ChatVO x, ChatVO y) =>
         {
-            int compareValue = 0;
-            compareValue = x.timestamp - y.timestamp;
+            int compareValue = x.timestamp - y.timestamp;
             if (compareValue == 0)
             {
                 compareValue = x.ChatId - y.ChatId;
@@ -1847,8 +1843,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     void AddPrivateChatVO(ChatVO chatvo)
     {
         long roleId = chatvo.RoleId == RoleManager.instance.RoleId ? chatvo.DestId : chatvo.RoleId;
-        ChatTimeStamp timestampKey;
-        timestampKey = new ChatTimeStamp();
+        ChatTimeStamp timestampKey = new ChatTimeStamp();
         timestampKey.RoleId = chatvo.RoleId;
         timestampKey.DestRoleId = chatvo.DestId;
         timestampKey.time = chatvo.timestamp;
@@ -1894,7 +1889,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             sdolib.DebugerLog.Log(www.text);
 
             JsonData json = JsonMapper.ToObject(www.text);
-            if (json["success"].ToString() == 0.ToString())
+            if (json["success"].ToString() == "0")
             {
                 msg.data = json["msg"].ToString();
             }
@@ -2394,8 +2389,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         {
             RecordChatVO recordChat = new RecordChatVO();
             chat = recordChat;
-            string content = noti.content;
-            string[] contentList = content.Split('_');
+            string[] contentList = noti.content.Split('_');
             
             if (Singleton<ModuleToggleReader>.instance.GetItem("GVoice") && contentList.Length == 3 )
             {
@@ -2433,8 +2427,8 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             }
             chat.RoleNameColor = noti.srcRoleInfo.nameRGB;
             chat.RoleName = friendName;
-            chat.VipLevel = (int)noti.srcRoleInfo.vipLevel;
-            chat.zoneId =  (int)noti.srcRoleInfo.zoneid;
+            chat.VipLevel = noti.srcRoleInfo.vipLevel;
+            chat.zoneId =  noti.srcRoleInfo.zoneid;
            
             chat.roleType = noti.srcRoleInfo.roleType;
         }
@@ -2458,7 +2452,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                 friendName = noti.dstRoleInfo.rolename;
             }
             chat.DestRoleName = friendName;
-            chat.DestVipLevel = (int)noti.dstRoleInfo.vipLevel;
+            chat.DestVipLevel = noti.dstRoleInfo.vipLevel;
             chat.destRoleNameColor = noti.dstRoleInfo.nameRGB;
 
             chat.destRoleType = noti.dstRoleInfo.roleType;

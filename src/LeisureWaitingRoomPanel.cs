@@ -91,7 +91,7 @@ public class LeisureWaitingRoomPanel : BaseDialogPanel,IRoom3DProxy,IWaitingRoom
     /// </summary>
     void PDBUpdateRoleAssetNoti(SDO.PDBUpdateRoleAssetNoti noti)
     {
-        if ((int)noti.source == (int)SDO.SourceType.Leisure)
+        if (noti.source == SDO.SourceType.Leisure)
         {
             buffProgressBar.value = 1;
             EffectTrigger effectPlayer = buffProgressBar.GetComponent<EffectTrigger>();

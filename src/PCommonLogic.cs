@@ -57,8 +57,7 @@ public class PCommonLogic
 
     public static string CallPlatformMethodString(string methodName, params string[] args)
     {
-        string result = null;
-        return result;
+        return null;
     }
 
     public static void SendPlatformUnityMsg(int nWhat)

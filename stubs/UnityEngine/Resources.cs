@@ -100,7 +100,7 @@ namespace UnityEngine
                 if (typeof(Object).IsAssignableFrom(field.FieldType))
                 {
                     GameObject target = root.Find((string)value).gameObject;
-                    fieldValue = field.FieldType == typeof(GameObject) ? target : (object)target.GetComponent(field.FieldType);
+                    fieldValue = field.FieldType == typeof(GameObject) ? target : target.GetComponent(field.FieldType);
                 }
                 else
                 {
