@@ -7,8 +7,6 @@ using System.IO;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
-using zxing.qrcode.detector;
-using Pathfinding.Ionic.Zip;
 
 public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
 {
