@@ -13,7 +13,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     public List<Action<BarrageData>> OnBarrageAction = new List<Action<BarrageData>>();
     public List<Action<ChatVO>> OnGotNewMessageAction = new List<Action<ChatVO>>();
     public List<Action<ChatVO>> OnRemoveMessageAction = new List<Action<ChatVO>>();
-    public List<Action<SendStaminaRecordVO>> OnSendStaminaUpdateAciton = new List<Action<SendStaminaRecordVO>>();
+    public List<Action<SendStaminaRecordVO>> OnSendStaminaUpdateAction = new List<Action<SendStaminaRecordVO>>();
     public List<Action<PrivateChatRoleVO>> OnPrivateChatRoleAction = new List<Action<PrivateChatRoleVO>>();
     public List<Action> OnPrivateChatRoleUpdateAction = new List<Action>();
     public List<Action> OnAutoHornSendAction = new List<Action>();
@@ -62,7 +62,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         {
             mFilters.Clear();
             mFilters.AddRange(value);
-            SaveChatFileters();
+            SaveChatFilters();
             OnChatFilterChangeAction.Execute();
         }
     }
@@ -73,7 +73,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
 
 
     #region 设置
-    private void SaveChatFileters()
+    private void SaveChatFilters()
     {
         List<string> filterList = new List<string>();
         foreach (ChatFilter filter in mFilters)
@@ -115,7 +115,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         }
     }
 
-    public bool UserGVoice
+    public bool UseGVoice
     {
         get
         {
@@ -131,7 +131,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     /// <returns></returns>
     public bool ChatIsNotInFilter(ChatVO chat)
     {
-        if (chat.isHistroy)
+        if (chat.isHistory)
         {
             return false;
         }
@@ -474,10 +474,10 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         string path = Util.DataPath + "chat/" + RoleManager.instance.RoleId + "/" + date.ToString("yyyy_MM_dd");
         if (File.Exists(path))
         {
-            FileStream chatFileStrem = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            using (chatFileStrem)
+            FileStream chatFileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            using (chatFileStream)
             {
-                BinaryReader binaryReader = new BinaryReader(chatFileStrem);
+                BinaryReader binaryReader = new BinaryReader(chatFileStream);
                 try
                 {
                     while (binaryReader.PeekChar() != -1)
@@ -611,7 +611,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         StopCurrentAutoHorn();
     }
 
-    #region Chat Sigleton
+    #region Chat Singleton
     public void ClearChat()
     {
         _records.Clear();
@@ -659,7 +659,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     /// 删除聊天对象
     /// </summary>
     /// <param name="roleId"></param>
-    public void DeletePriaveRole(long roleId)
+    public void DeletePrivateRole(long roleId)
     {
         if (privateChatRoles.ContainsKey(roleId))
         {
@@ -810,20 +810,20 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             }
             mReceiveStaminaCount = net.resp.nRemainReceiveCnt;
             mSendStaminaCount = net.resp.nRemainSendCnt;
-            OnSendStaminaUpdateAciton.Execute(null);
+            OnSendStaminaUpdateAction.Execute(null);
 
             CalculateUnReadMailCount(); //添加体力邮件数量
 
             //设置下次刷新的时间
-            StartCoroutine(RefrushSendStaminaRecord());
+            StartCoroutine(RefreshSendStaminaRecord());
         }
     }
 
-    IEnumerator RefrushSendStaminaRecord()
+    IEnumerator RefreshSendStaminaRecord()
     {
         DateTime now = TimeManager.instance.GetServerTime();
-        DateTime refrushTime = new DateTime(now.Year, now.Month, now.Day).AddDays(1).AddSeconds(10);
-        TimeSpan ts = refrushTime - now;
+        DateTime refreshTime = new DateTime(now.Year, now.Month, now.Day).AddDays(1).AddSeconds(10);
+        TimeSpan ts = refreshTime - now;
         float delayTime = (float)ts.TotalSeconds;
         yield return StartCoroutine(new WaitForRealSecends(delayTime));
         yield return StartCoroutine(LoadStaminaRecordNet());
@@ -909,7 +909,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                 mReceiveStaminaCount--;
                 vo.got = true;
                 CalculateUnReadMailCount();
-                OnSendStaminaUpdateAciton.Execute(vo);
+                OnSendStaminaUpdateAction.Execute(vo);
             }
         }
     }
@@ -936,7 +936,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             }
             SendStaminaRecordsDic.TryAddValue(roleId, true);
             mSendStaminaCount--;
-            OnSendStaminaUpdateAciton.Execute(null);
+            OnSendStaminaUpdateAction.Execute(null);
             MessageBoxManager.instance.ShowMessage(StringTableReader.instance.GetItem("SendStaminaSuccess"));
         }
     }
@@ -1132,7 +1132,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     /// 加载玩家私聊聊天记录
     /// </summary>
     /// <param name="roleId"></param>
-    public void LoadPlayerHistroyChat(long roleId)
+    public void LoadPlayerHistoryChat(long roleId)
     {
         StartCoroutine(LoadPlayerChat(roleId));
     }
@@ -1387,20 +1387,20 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         RedpointProxy.instance.SetPointInfo(RedpointType.HandbookBtn, unReadCount);
         RedpointProxy.instance.SetPointInfo(RedpointType.MiddlePart_Mail, unReadCount);
 
-        int mailStmainaRecordCount = 0;
+        int mailStaminaRecordCount = 0;
 
         foreach (KeyValuePair<long, SendStaminaRecordVO> send in SendStaminaRecordsFromOtherDic)
         {
             if (!send.Value.got)
             {
-                mailStmainaRecordCount++;
+                mailStaminaRecordCount++;
             }
         }
-        if (mailStmainaRecordCount >= ReceiveStaminaCount)
+        if (mailStaminaRecordCount >= ReceiveStaminaCount)
         {
-            mailStmainaRecordCount = ReceiveStaminaCount;
+            mailStaminaRecordCount = ReceiveStaminaCount;
         }
-        RedpointProxy.instance.SetPointInfo(RedpointType.Mail_Receive_Stamina, mailStmainaRecordCount);
+        RedpointProxy.instance.SetPointInfo(RedpointType.Mail_Receive_Stamina, mailStaminaRecordCount);
     }
 
     private void CalculateUnReadChatCount()
@@ -1605,10 +1605,10 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                         if( Singleton<ModuleToggleReader>.instance.GetItem("GVoice")   && contentList.Length == 3 )
                         {
                             recordChat.message = contentList[2];
-                            int a = 0;
-                            int.TryParse(contentList[1], out a);
-                            recordChat.recordTime = a;
-                            Debug.LogWarning("recordTime :" + a.ToString());
+                            int recordTime = 0;
+                            int.TryParse(contentList[1], out recordTime);
+                            recordChat.recordTime = recordTime;
+                            Debug.LogWarning("recordTime :" + recordTime.ToString());
                         }
                         else if (contentList.Length > 1)
                         {
@@ -1657,7 +1657,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
 
                 if (resp.ways == 1)
                 {
-                    chat.isHistroy = true;
+                    chat.isHistory = true;
                     chat.readed = true;
                 }
                 else
@@ -1708,7 +1708,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         AddMessage(chat);
     }
 
-    public int AddQuesionChat(string style, object data, long fromRoleId)
+    public int AddQuestionChat(string style, object data, long fromRoleId)
     {
         QuestionChatVO chat = new QuestionChatVO();
         chat.chatType = SDO.ChatType.PrivateChat;
@@ -1723,7 +1723,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
     public void AddMessage(ChatVO chatvo)
     {
 
-        if (FriendManager.instance.isBlankList(chatvo.RoleId))
+        if (FriendManager.instance.isBlackList(chatvo.RoleId))
         {
             return;
         }
@@ -1857,7 +1857,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         {
             return x.timestamp - y.timestamp;
         });
-        SetPrivateRole(roleId, false, true, !chatvo.isHistroy);
+        SetPrivateRole(roleId, false, true, !chatvo.isHistory);
         if (!(chatvo is QuestionChatVO))
         {
             SaveChatToLocal(chatvo);
@@ -2236,10 +2236,10 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
         StartCoroutine(SendChatMessageToServerC_GVoice(fileId,content,time, chatType, destRoleId));
     }
 
-    IEnumerator SendChatMessageToServerC_GVoice(string fileId, string content, int timex, SDO.ChatType chatType, long destRoleId = 0)
+    IEnumerator SendChatMessageToServerC_GVoice(string fileId, string content, int time, SDO.ChatType chatType, long destRoleId = 0)
     {
         //暂时上传操作交给SDK
-        string text =  new StringBuilder().Append(fileId).Append("_").Append(timex ).Append("_").Append(content).ToString()  ;
+        string text =  new StringBuilder().Append(fileId).Append("_").Append(time ).Append("_").Append(content).ToString()  ;
 
         if  (string.IsNullOrEmpty(fileId))
         {
@@ -2348,19 +2348,19 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                     case "itemName":
                         uint itemid = 0;
                         uint.TryParse(text, out itemid);
-                        ItemData data1 = ItemReader.instance.GetItem(itemid);
-                        if (data1 != null)
+                        ItemData itemData = ItemReader.instance.GetItem(itemid);
+                        if (itemData != null)
                         {
-                            text = data1.Name;
+                            text = itemData.Name;
                         }
                         break;
                     case "skillName":
                         int skillid = 0;
                         int.TryParse(text, out skillid);
-                        GameSkillReader.TInfo data2 = GameSkillReader.instance.GetItem(skillid);
-                        if (data2 != null)
+                        GameSkillReader.TInfo skillInfo = GameSkillReader.instance.GetItem(skillid);
+                        if (skillInfo != null)
                         {
-                            text = data2.name;
+                            text = skillInfo.name;
                         }
                         break;
                 }
@@ -2393,10 +2393,10 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             {
                 recordChat.guid = contentList[0];
                 recordChat.message = contentList[2];
-                int a = 0;
-                int.TryParse(contentList[1], out a);
-                recordChat.recordTime = a;
-                Debug.LogWarning("recordTime :" + a.ToString());
+                int recordTime = 0;
+                int.TryParse(contentList[1], out recordTime);
+                recordChat.recordTime = recordTime;
+                Debug.LogWarning("recordTime :" + recordTime.ToString());
                 recordChat.readed = false;
             }
             else if (contentList.Length > 1)
@@ -2567,7 +2567,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
             SendStaminaRecordsFromOtherDic.TryAddValue(noti.friendID, record);
             //给自身
             CalculateUnReadMailCount();
-            OnSendStaminaUpdateAciton.Execute(record);
+            OnSendStaminaUpdateAction.Execute(record);
         }
     }
 
@@ -2690,7 +2690,7 @@ public class ChatManager : NetSingletonMonoBehaviour<ChatManager>
                 uint redPacketId;
                 if (uint.TryParse(value, out redPacketId))
                 {
-                    RedPacketProxy.instance.ClickChatManger((int)redPacketId);
+                    RedPacketProxy.instance.ClickChatManager((int)redPacketId);
                 }
                 break;
         }

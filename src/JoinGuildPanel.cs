@@ -18,7 +18,7 @@ public class JoinGuildPanel : BaseDialogPanel
         public UILabel memberCount;
         public UILabel leader;
         public int index;
-        public string orignalBG;
+        public string originalBG;
 
         public int userData;
     }
@@ -46,7 +46,7 @@ public class JoinGuildPanel : BaseDialogPanel
 
 	public static event Action Action_Exit;
     public static event Action<string> Action_Search;
-    public static event Action<Vector3> Action_BegingInputSearch;
+    public static event Action<Vector3> Action_BeginInputSearch;
     public static event Action Action_Create;
     public static event Action Action_JoinSelectGuild;
     public static event Action Action_AutoJoin;
@@ -67,7 +67,7 @@ public class JoinGuildPanel : BaseDialogPanel
             // The position is converted into this panel's local space so that subscribers can
             // place the search input relative to the panel.
             var pos = transform.InverseTransformPoint(go.transform.position);
-            Action_BegingInputSearch(pos);
+            Action_BeginInputSearch(pos);
         };
         UIEventListener.Get(m_Create).onClick += (GameObject go) => { Action_Create(); };
         UIEventListener.Get(m_AutoApply).onClick += (GameObject go) => { Action_AutoJoin(); };
@@ -107,7 +107,7 @@ public class JoinGuildPanel : BaseDialogPanel
         if (m_GuildItemIndexs.ContainsKey(m_SelectedIndex) && m_GuildItems.ContainsKey(m_GuildItemIndexs[m_SelectedIndex]))
         {
             var item = m_GuildItems[m_GuildItemIndexs[m_SelectedIndex]];
-            item.rootBG.spriteName = item.orignalBG;
+            item.rootBG.spriteName = item.originalBG;
         }
 
         if (m_GuildItems.ContainsKey(go))
@@ -136,7 +136,7 @@ public class JoinGuildPanel : BaseDialogPanel
         item.level = go.transform.FindChild("level").GetComponent<UILabel>();
         item.memberCount = go.transform.FindChild("count").GetComponent<UILabel>();
         item.leader = go.transform.FindChild("leader").GetComponent<UILabel>();
-        item.orignalBG = item.rootBG.spriteName;
+        item.originalBG = item.rootBG.spriteName;
         UIEventListener.Get(item.rootBG.gameObject).onClick += this.ClickedGuildItem;
 
         m_GuildItems.Add(go, item);
@@ -202,7 +202,7 @@ public class JoinGuildPanel : BaseDialogPanel
         }
         else
         { 
-            item.rootBG.spriteName = item.orignalBG;
+            item.rootBG.spriteName = item.originalBG;
         }
     }
 

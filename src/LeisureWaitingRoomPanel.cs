@@ -179,12 +179,12 @@ public class LeisureWaitingRoomPanel : BaseDialogPanel,IRoom3DProxy,IWaitingRoom
 
     void PlayerWrapRenderHandler(GameObject go, int realIndex, int rowIndex)
     {
-        var playList = SingletonMonoBehaviour<WaitingRoomManager>.instance.roomInfo.nRoomPlayers;
+        var playerList = SingletonMonoBehaviour<WaitingRoomManager>.instance.roomInfo.nRoomPlayers;
         // Indices past the end of the player list hide their row, so pooled rows left over do not
         // show old players.
-        if (playList.Count > realIndex)
+        if (playerList.Count > realIndex)
         {
-            PlayerWrapRenderHandler(go, playList[realIndex]);
+            PlayerWrapRenderHandler(go, playerList[realIndex]);
         }
         else
         {
@@ -352,7 +352,7 @@ public class LeisureWaitingRoomPanel : BaseDialogPanel,IRoom3DProxy,IWaitingRoom
         playerChanged = true;
     }
 
-    public void SetReadyState(long roldId, bool ready)
+    public void SetReadyState(long roleId, bool ready)
     {
     }
 

@@ -26,11 +26,11 @@ public class ChatTests
         Assert.Equal(2, chat.GetAllPrivateChatRoles().Find(r => r.roleId == 10002).unReadMessageCount);
         Assert.Equal(2, RedpointProxy.instance.points[RedpointType.Handbook_Chat]);
 
-        chat.LoadPlayerHistroyChat(10002);
+        chat.LoadPlayerHistoryChat(10002);
         Assert.True(TestGame.Pump(() => chat.GetPrivateChatList(10002).Length == 3));
         ChatVO older = chat.GetPrivateChatList(10002)[0];
         Assert.Equal("See you tomorrow!", older.message);
-        Assert.True(older.isHistroy && older.readed);
+        Assert.True(older.isHistory && older.readed);
 
         TestGame.Start(null, "bob");
         Assert.Equal(new[] { ChatFilter.System, ChatFilter.Private, ChatFilter.Guild, ChatFilter.Current, ChatFilter.Horn }, ChatManager.instance.ChatFilters);
@@ -91,7 +91,7 @@ public class ChatTests
         ChatManager chat = ChatManager.instance;
         chat.AddSystemMessage("server restarts soon");
         chat.AddMessage("note to self");
-        int questionId = chat.AddQuesionChat("quiz", 42, 10003);
+        int questionId = chat.AddQuestionChat("quiz", 42, 10003);
 
         Assert.Equal(new[] { "server restarts soon" }, Array.ConvertAll(chat.GetAllSystemChatList(), c => c.message));
         Assert.Equal("Icon/npc/system", Find("server restarts soon").RolePhoto);
@@ -184,11 +184,11 @@ public class ChatTests
         Assert.True(TestGame.Pump(() => chat.GetUnReadChatCount(10002) == 0));
         Assert.Equal(0, RedpointProxy.instance.points[RedpointType.Handbook_Chat]);
 
-        chat.DeletePriaveRole(10002);
+        chat.DeletePrivateRole(10002);
         TestGame.Wait(0.2f);
         Assert.Equal(new long[] { 10003 }, chat.GetAllPrivateChatRoles().ConvertAll(r => r.roleId));
         Assert.Empty(chat.GetPrivateChatList(10002));
-        chat.LoadPlayerHistroyChat(10002);
+        chat.LoadPlayerHistoryChat(10002);
         TestGame.Wait(0.3f);
         Assert.Empty(chat.GetPrivateChatList(10002));
 

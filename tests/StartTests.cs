@@ -11,7 +11,7 @@ public class StartTests
         Assert.Equal(10001, RoleManager.instance.RoleId);
         Assert.Equal(2, ItemProxy.instance.GetItemCountByItemID(201));
         Assert.Equal("Bobby", FriendManager.instance.GetFriendNickName(10002));
-        Assert.True(FriendManager.instance.isBlankList(10009));
+        Assert.True(FriendManager.instance.isBlackList(10009));
         Assert.Equal(GameState.Lobby, GameManager.instance.state);
         Assert.Equal(3, ChatManager.instance.GetAllMails().Length);
         Assert.Equal(2, ChatManager.instance.GetPrivateChatList(10002).Length);

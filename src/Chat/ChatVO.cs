@@ -59,7 +59,7 @@ public class ChatVO
     public int roleType;
     public int destRoleType;
     public bool readed;
-    public bool isHistroy;
+    public bool isHistory;
     public bool showInSystem;
     public bool showInHorn;
     public uint hornCardItemId;
@@ -112,7 +112,7 @@ public class ChatVO
         RoleName = json["RoleName"].ToString();
         DestRoleName = json["DestRoleName"].ToString();
         readed = true;
-        isHistroy = true;
+        isHistory = true;
     }
 
     public static int GetChatStyle(ChatOptDataType optType, int skin)

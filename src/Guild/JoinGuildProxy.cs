@@ -19,7 +19,7 @@ public class JoinGuildProxy : Singleton<JoinGuildProxy>
     {
         JoinGuildPanel.Action_Exit += () => panel.Close();
         JoinGuildPanel.Action_Search += (string text) => panel.StartCoroutine(Search(text));
-        JoinGuildPanel.Action_BegingInputSearch += OpenKeyboard;
+        JoinGuildPanel.Action_BeginInputSearch += OpenKeyboard;
         JoinGuildPanel.Action_Create += () => UIManager.instance.AddPanelAsync(UIPath.CreateGuildPanel);
         JoinGuildPanel.Action_JoinSelectGuild += JoinSelectGuild;
         JoinGuildPanel.Action_AutoJoin += () => panel.StartCoroutine(Apply(new GLSAutoApplyGuildReq { nRoleID = RoleManager.instance.RoleId }, "guild_auto_apply_"));

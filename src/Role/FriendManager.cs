@@ -16,7 +16,7 @@ public class FriendManager : Singleton<FriendManager>
     public Dictionary<long, string> friendNickNames = new Dictionary<long, string>();
     public List<long> blackList = new List<long>();
 
-    public bool isBlankList(long roleId)
+    public bool isBlackList(long roleId)
     {
         return blackList.Contains(roleId);
     }

@@ -111,7 +111,7 @@ public class RedPacketProxy : Singleton<RedPacketProxy>
     /// <summary>
     /// A red packet clicked in the chat opens the red packet panel on it.
     /// </summary>
-    public void ClickChatManger(int redPacketId)
+    public void ClickChatManager(int redPacketId)
     {
         selectedRedPacketId = redPacketId;
         ShowRedPacketPanel();
